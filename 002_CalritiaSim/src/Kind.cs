@@ -1,0 +1,4 @@
+namespace Calritia.Sim;
+
+/// <summary>One station kind.</summary>
+public enum Kind { Uy, Bozor, Ish, Oqish, Shifo, Ziyorat }

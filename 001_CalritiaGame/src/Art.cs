@@ -122,31 +122,31 @@ namespace Calritia.Game
         {
             switch (kind)
             {
-                case Kind.Tram:
+                case Kind.Uy:
                     return new[]
                     {
                         new[] { 4f, 12f, 12f, 4f, 20f, 12f },
                         new[] { 6.5f, 10.5f, 6.5f, 20f, 17.5f, 20f, 17.5f, 10.5f },
                     };
-                case Kind.Carriage:
+                case Kind.Bozor:
                     return new[]
                     {
                         new[] { 6f, 4f, 18f, 4f, 20f, 9f, 4f, 9f, 6f, 4f },
                         new[] { 6f, 9f, 6f, 20f, 18f, 20f, 18f, 9f },
                         new[] { 6f, 15f, 18f, 15f },
                     };
-                case Kind.Hub:
+                case Kind.Ish:
                     return new[]
                     {
                         new[] { 4f, 20f, 4f, 10f, 9f, 14f, 9f, 10f, 14f, 14f, 14f, 6f, 20f, 6f, 20f, 20f, 4f, 20f },
                     };
-                case Kind.Bridge:
+                case Kind.Oqish:
                     return new[]
                     {
                         new[] { 12f, 8f, 12f, 20f },
                         new[] { 12f, 8f, 4f, 6f, 4f, 18f, 12f, 20f, 20f, 18f, 20f, 6f, 12f, 8f },
                     };
-                case Kind.Locked:
+                case Kind.Shifo:
                     return new[]
                     {
                         new[] { 12f, 5f, 12f, 19f },

@@ -1227,7 +1227,7 @@ namespace Calritia.Game
 
             foreach (var e in sim.Events) {
                 sound.Play(e);
-                if (e.Type == SimEventType.NewStation)
+                if (e.Type == SimEventType.StationOpened)
                     view.Pulses.Add(Pulse.Ring(MapView.V(e.Station.Pos), Pal.Cream, 0.36f, 0.07f, 0.5f, 0.6f));
                 if (e.Type == SimEventType.GameOver) {
                     lostAt = Time.unscaledTime;
@@ -1240,7 +1240,7 @@ namespace Calritia.Game
                 }
                 // A loss or the weekly choice cancels any drawing or armed tool so nothing lands
                 // on the map behind the screen.
-                if (e.Type == SimEventType.GameOver || e.Type == SimEventType.Week) {
+                if (e.Type == SimEventType.GameOver || e.Type == SimEventType.WeekEnded) {
                     mode = Drawing.None;
                     Disarm();
                     hud.CloseMenu();

@@ -27,11 +27,11 @@ namespace Calritia.Game
         {
             switch (k)
             {
-                case Kind.Home: return S("Uy", "Home");
-                case Kind.Market: return S("Bozor", "Market");
-                case Kind.Work: return S("Iş", "Work");
-                case Kind.Study: return S("Öqiş", "Study");
-                case Kind.Clinic: return S("Şifo", "Clinic");
+                case Kind.Uy: return S("Uy", "Home");
+                case Kind.Bozor: return S("Bozor", "Market");
+                case Kind.Ish: return S("Iş", "Work");
+                case Kind.Oqish: return S("Öqiş", "Study");
+                case Kind.Shifo: return S("Şifo", "Clinic");
                 // Any kind not listed, not just a shrine, falls through to this text.
                 default: return S("Ziyorat", "Shrine");
             }
@@ -41,9 +41,9 @@ namespace Calritia.Game
         {
             switch (u)
             {
-                case Upgrade.NewRoute: return S("Yangi yönaliş", "New route");
+                case Upgrade.Line: return S("Yangi yönaliş", "New route");
                 case Upgrade.Carriage: return S("Vagon", "Carriage");
-                case Upgrade.Bridge: return S("2 ta köprik", "2 bridges");
+                case Upgrade.Bridges: return S("2 ta köprik", "2 bridges");
                 // Any upgrade not listed falls through to the big stop texts.
                 default: return S("Katta calritia", "Big stop");
             }
@@ -53,9 +53,9 @@ namespace Calritia.Game
         {
             switch (u)
             {
-                case Upgrade.NewRoute: return S("Yana bitta yönaliş\nçiziş mumkin", "Draw one more\nroute");
+                case Upgrade.Line: return S("Yana bitta yönaliş\nçiziş mumkin", "Draw one more\nroute");
                 case Upgrade.Carriage: return S("Tramvayga ulanadi,\n6 ta qöşimça örin", "Couples to a tram,\n6 more seats");
-                case Upgrade.Bridge: return S("Yönalişni suv\nustidan ötkazadi", "Carry a route\nover water");
+                case Upgrade.Bridges: return S("Yönalişni suv\nustidan ötkazadi", "Carry a route\nover water");
                 default: return S("Calritia siğimi\n6 dan 14 ga oşadi", "A stop holds 14\ninstead of 6");
             }
         }

@@ -114,7 +114,7 @@ namespace Calritia.Game
 
             shape.Clear();
             var bend = default(P2);
-            if (Geo.Elbow(from.Pos, to.Pos, diagonalFirst, ref bend))
+            if (Geo.Elbow(from.Pos, to.Pos, diagonalFirst, out bend))
             {
                 var corner = V(bend);
                 var d1 = (corner - a).normalized;

@@ -92,14 +92,14 @@ namespace Calritia.Game
                     // pitch.
                     source.PlayOneShot(notes[(int)e.Kind % notes.Length], 0.32f);
                     break;
-                case SimEventType.Switched: source.PlayOneShot(tick, 0.05f); break;
-                case SimEventType.Opened: source.PlayOneShot(open, 0.3f); break;
-                case SimEventType.Upgraded: // two notes a fifth apart
+                case SimEventType.DayStarted: source.PlayOneShot(tick, 0.05f); break;
+                case SimEventType.StationOpened: source.PlayOneShot(open, 0.3f); break;
+                case SimEventType.WeekEnded: // two notes a fifth apart
                     // These indices depend on the order of Scale, giving 523.25 Hz over 349.23 Hz.
                     source.PlayOneShot(notes[4], 0.4f);
                     source.PlayOneShot(notes[1], 0.4f);
                     break;
-                case SimEventType.Failed: source.PlayOneShot(fail, 0.6f); break;
+                case SimEventType.GameOver: source.PlayOneShot(fail, 0.6f); break;
             }
         }
     }

@@ -68,6 +68,6 @@ namespace Calritia.Sim
         public readonly SimEventType Type;
         public readonly Station Station;
         public readonly Kind Kind;
-        public SimEvent(SimEventType type, Station station, Kind kind) { Type = type; Station = station; Kind = kind; }
+        public SimEvent(SimEventType type, Station station, Kind kind = default) { Type = type; Station = station; Kind = kind; }
     }
 }

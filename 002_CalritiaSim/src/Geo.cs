@@ -13,10 +13,9 @@ public static class Geo
         if (Before(b, a)) { (a, b) = (b, a); }
         if (Before(d, c)) { (c, d) = (d, c); }
         // Each pair of cross products has opposite signs only when the other segment's endpoints
-        // lie on opposite sides; a zero counts as non-positive, so touching or collinear segments
-        // can still pass one side test.
+        // lie strictly on opposite sides; a zero (touching or collinear) is no crossing.
         float d1 = Cross(b - a, c - a), d2 = Cross(b - a, d - a), d3 = Cross(d - c, a - c), d4 = Cross(d - c, b - c);
-        return (d1 > 0) != (d2 > 0) && (d3 > 0) != (d4 > 0);
+        return d1 * d2 < 0 && d3 * d4 < 0;
     }
     static float Cross(P2 a, P2 b) => a.X * b.Y - a.Y * b.X;
     static bool Before(P2 p, P2 q) => p.X < q.X || (p.X == q.X && p.Y < q.Y);

@@ -55,6 +55,7 @@ namespace Calritia.Game
                 catch (ArgumentException) { queue = new Queue(); }
             }
             Join();
+            Flush();
         }
 
         public bool On => home != null;

@@ -66,11 +66,11 @@ namespace Calritia.Tests
     }
 
     public sealed class SpecimenRun : Run { public SpecimenRun() : base(60, "-calritiaSpecimen", "-calritiaShots", "DIR") { } }
-    public sealed class UiRun : Run { public UiRun() : base(480, "-calritiaUiTest", "-calritiaSpeed", "8") { } }
-    public sealed class DragRun : Run { public DragRun() : base(180, "-calritiaDragTest") { } }
+    public sealed class UiRun : Run { public UiRun() : base(480, "-calritiaUiTest", "-calritiaSpeed", "8", "-calritiaSeed", "1") { } }
+    public sealed class DragRun : Run { public DragRun() : base(180, "-calritiaDragTest", "-calritiaSeed", "1") { } }
     public sealed class ShellRun : Run { public ShellRun() : base(420, "-calritiaShell", "-calritiaSpeed", "20") { } }
     public sealed class OpenShellRun : Run { public OpenShellRun() : base(420, "-calritiaShell", "-calritiaSpeed", "20", "-calritiaUnlockAll") { } }
-    public sealed class AutoRun : Run { public AutoRun() : base(300, "-calritiaAuto", "-calritiaShots", "DIR", "-calritiaSpeed", "20") { } }
+    public sealed class AutoRun : Run { public AutoRun() : base(300, "-calritiaAuto", "-calritiaShots", "DIR", "-calritiaSpeed", "20", "-calritiaSeed", "1") { } }
 
     /// <summary>The runs are paced by the clock, so they go one at a time.</summary>
     [CollectionDefinition("proof runs")]

@@ -163,7 +163,7 @@ namespace Calritia.Tests
         }
 
         [Fact]
-        public void ReportWhileDownIsKeptAndSentWithTheNextRound()
+        public void ReportWhileDownIsKeptAndSentByTheNextRun()
         {
             var server = ScoresServer.Start(port);
             var scores = Joined();
@@ -171,13 +171,13 @@ namespace Calritia.Tests
             scores.Report(City, Mode.Classic, 120, 4, 95f, 7, 2, 11);
             Down(scores);
 
-            // the next run, with the service back, sends the kept round before its own
+            // the next run, with the service back, sends the kept round as it starts
             using (server.Listen(port))
             {
                 var next = new Scores(host, home);
-                next.Report(City, Mode.Classic, 90, 3, 70f, 6, 2, 12);
-                Until(() => !Prefs.Word("calritia.scores.queue").Contains("score"));
-                Assert.Equal((120, false), (next.Last.best, next.Last.improved));
+                Until(() => next.Last != null);
+                Assert.Equal((1, 120), (next.Last.rank, next.Last.best));
+                Assert.DoesNotContain("120", Prefs.Word("calritia.scores.queue"));
             }
         }
     }

@@ -227,7 +227,7 @@ namespace Calritia.Game
             {
                 sending = false;
                 // A connection error (0), a 5xx or an auth failure leaves the entry at the front
-                // to be retried on the next Report or join; 400, 413 and 422 count as final
+                // to be retried on the next start, Report or join; 400, 413 and 422 count as final
                 // answers and drop it.
                 if (code != 200 && code != 422 && code != 400 && code != 413) return;
                 queue.items.Remove(entry);

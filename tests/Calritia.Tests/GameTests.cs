@@ -9,6 +9,7 @@ using Xunit;
 namespace Calritia.Tests
 {
     /// <summary>The game's own parts, in this process; they share static state, so one class.</summary>
+    [Collection("game state")]
     public class GameTests
     {
         public GameTests() => Prefs.Saving = false;

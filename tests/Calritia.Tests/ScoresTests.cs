@@ -13,6 +13,7 @@ using Xunit;
 namespace Calritia.Tests
 {
     /// <summary>Scores against the rankings stand-in, which each test starts on a free port.</summary>
+    [Collection("game state")]
     public class ScoresTests : IDisposable
     {
         class Host : MonoBehaviour { }

@@ -20,7 +20,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
+        public enum InputButton { Left }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
@@ -75,14 +75,6 @@ namespace UnityEngine.EventSystems
                         hits.Add((root.sortingOrder, index, go));
             foreach (var child in t.children.ToArray()) Walk(child, canvas, root, blocked, at, hits, ref index);
         }
-
-        /// <summary>Whether the mouse is over a raycast target.</summary>
-        public bool IsPointerOverGameObject()
-        {
-            var hits = new List<RaycastResult>();
-            RaycastAll(new PointerEventData(this) { position = Input.mousePosition }, hits);
-            return hits.Count > 0;
-        }
     }
 
     public static class ExecuteEvents
@@ -92,8 +84,6 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, e) => h.OnPointerDown((PointerEventData)e);
         public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, e) => h.OnPointerUp((PointerEventData)e);
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, e) => h.OnPointerClick((PointerEventData)e);
-        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, e) => h.OnPointerEnter((PointerEventData)e);
-        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, e) => h.OnPointerExit((PointerEventData)e);
 
         // the components of an active object that take the event: behaviours only while enabled
         static List<T> Handlers<T>(GameObject go)

@@ -228,12 +228,6 @@ namespace UnityEngine
             if (was != gameObject.activeInHierarchy) gameObject.Turn(!was);
         }
 
-        public void SetAsLastSibling()
-        {
-            Siblings.Remove(this);
-            Siblings.Add(this);
-        }
-
         public bool IsChildOf(Transform parent)
         {
             for (var t = this; t != null; t = t.parentT)

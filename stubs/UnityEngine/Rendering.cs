@@ -92,8 +92,8 @@ namespace UnityEngine
 
     public enum TextureFormat { RGBA32 = 4 }
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum SpriteMeshType { FullRect, Tight }
+    public enum FilterMode { Bilinear, Trilinear }
+    public enum SpriteMeshType { FullRect }
 
     public class Texture : Object
     {
@@ -185,5 +185,5 @@ namespace UnityEngine
 namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode { Off, On }
-    public enum IndexFormat { UInt16, UInt32 }
+    public enum IndexFormat { UInt32 }
 }

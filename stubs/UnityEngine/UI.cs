@@ -107,8 +107,8 @@ namespace UnityEngine
         public bool blocksRaycasts { get; set; } = true;
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight }
+    public enum FontStyle { Normal, Bold }
     public enum HorizontalWrapMode { Wrap, Overflow }
     public enum VerticalWrapMode { Truncate, Overflow }
 
@@ -134,7 +134,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke() { foreach (var call in calls.ToArray()) call(); }
     }
 }
@@ -183,7 +182,6 @@ namespace UnityEngine.UI
         public int fontSize { get; set; } = 14;
         public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
-        public float lineSpacing { get; set; } = 1f;
         public HorizontalWrapMode horizontalOverflow { get; set; }
         public VerticalWrapMode verticalOverflow { get; set; }
 
@@ -197,29 +195,6 @@ namespace UnityEngine.UI
                 foreach (var line in Paragraphs) longest = Math.Max(longest, line.Length);
                 return longest * CharWidth * fontSize;
             }
-        }
-
-        public float preferredHeight
-        {
-            get {
-                if (content.Length == 0) return 0f;
-                int room = horizontalOverflow == HorizontalWrapMode.Wrap ? (int)(rectTransform.rect.width / (CharWidth * fontSize)) : int.MaxValue;
-                int lines = 0;
-                foreach (var paragraph in Paragraphs) lines += Wrapped(paragraph, Math.Max(1, room));
-                return fontSize * LineHeight * (1 + (lines - 1) * lineSpacing);
-            }
-        }
-
-        // lines a paragraph takes when words wrap at room characters
-        static int Wrapped(string paragraph, int room)
-        {
-            int lines = 1, used = 0;
-            foreach (var word in paragraph.Split(' ')) {
-                if (used > 0 && used + 1 + word.Length > room) { lines++; used = word.Length; }
-                else used += (used > 0 ? 1 : 0) + word.Length;
-                for (; used > room; used -= room) lines++;
-            }
-            return lines;
         }
     }
 
@@ -261,10 +236,8 @@ namespace UnityEngine.UI
     {
         string content = "";
         Text label;
-        Graphic hint;
 
         public Text textComponent { get => label; set { label = value; Show(); } }
-        public Graphic placeholder { get => hint; set { hint = value; Show(); } }
         public int characterLimit { get; set; }
 
         public string text
@@ -277,11 +250,10 @@ namespace UnityEngine.UI
             }
         }
 
-        // the label shows the text, the placeholder only while there is none
+        // the label shows the text
         void Show()
         {
             if (label != null) label.text = content;
-            if (hint != null) hint.enabled = content.Length == 0;
         }
     }
 }

@@ -77,7 +77,28 @@ namespace Calritia.Game
             return button;
         }
 
+        /// <summary>Stretches the rect over the whole of its parent.</summary>
+        internal static RectTransform Fill(RectTransform rect)
+        {
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = Vector2.one;
+            rect.anchoredPosition = rect.sizeDelta = Vector2.zero;
+            return rect;
+        }
+
+        /// <summary>A sheet: a dimmed backdrop over everything, holding a card that appears.</summary>
+        internal static GameObject Sheet(Transform parent, string name, Color32 dim, Vector2 size, out RectTransform card)
+        {
+            var back = Panel(parent, name, dim, 0, Mid, Mid, Vector2.zero, Vector2.zero);
+            Fill(back.rectTransform);
+            card = Panel(back.transform, "Card", Pal.Sheet, 16, Mid, Mid, Vector2.zero, size).rectTransform;
+            Appear.On(back.gameObject, card);
+            back.gameObject.SetActive(false);
+            return back.gameObject;
+        }
+
         const string LockKey = "calritia.dockLocked";
+        static Color32 Dim => Pal.Alpha(Pal.Night, 0.6f);
         const float DockW = 396f, DockH = 64f;
         static readonly Vector2 Mid = new Vector2(0.5f, 0.5f), Top = new Vector2(0.5f, 1f), Bottom = new Vector2(0.5f, 0f),
             TopLeft = new Vector2(0f, 1f), TopRight = new Vector2(1f, 1f), Left = new Vector2(0f, 0.5f), Right = new Vector2(1f, 0.5f);
@@ -184,11 +205,11 @@ namespace Calritia.Game
 
             enters = new[] { Enter.On(bar, 0f), Enter.On(keys, 0.08f), Enter.On(chipRow, 0.16f) };
 
-            week = Sheet("Week", new Vector2(600f, 300f), out weekCard);
+            week = Sheet(root, "Week", Dim, new Vector2(600f, 300f), out weekCard);
             weekTitle = Label(weekCard, "", 22, Pal.Ink, TextAnchor.UpperCenter, Top, Top, new Vector2(0f, -26f), new Vector2(560f, 30f), true);
             Label(weekCard, L.WeekSub, 14, Pal.InkDim, TextAnchor.UpperCenter, Top, Top, new Vector2(0f, -62f), new Vector2(560f, 22f));
 
-            over = Sheet("Over", new Vector2(460f, 420f), out var overCard);
+            over = Sheet(root, "Over", Dim, new Vector2(460f, 420f), out var overCard);
             overTitle = Label(overCard, "", 24, Pal.InkDanger, TextAnchor.UpperCenter, Top, Top, new Vector2(0f, -28f), new Vector2(420f, 32f), true);
             overBody = Label(overCard, "", 14, Pal.InkDim, TextAnchor.UpperCenter, Top, Top, new Vector2(0f, -66f), new Vector2(400f, 40f));
             overCount = Label(overCard, "", 44, Pal.Ink, TextAnchor.UpperCenter, Top, Top, new Vector2(0f, -108f), new Vector2(400f, 54f), true);
@@ -199,7 +220,7 @@ namespace Calritia.Game
             cities = Key(overCard, L.ToCities, Bottom, new Vector2(106f, 24f), new Vector2(200f, 44f), Pal.SheetTile, Pal.Ink, () => OnCities(), 15).rectTransform;
 
             var lines = L.Help;
-            help = Sheet("Help", new Vector2(580f, 240f + lines.Length * 30f), out var helpCard);
+            help = Sheet(root, "Help", Dim, new Vector2(580f, 240f + lines.Length * 30f), out var helpCard);
             Label(helpCard, L.HelpTitle, 22, Pal.Ink, TextAnchor.UpperLeft, TopLeft, TopLeft, new Vector2(32f, -28f), new Vector2(500f, 30f), true);
             for (var i = 0; i < lines.Length; i++)
             {
@@ -219,10 +240,9 @@ namespace Calritia.Game
             Press(theme, () => OnTheme());
             helpStart = Key(helpCard, L.Start, Bottom, new Vector2(0f, 24f), new Vector2(220f, 44f), Pal.Ink, Pal.Sheet, CloseHelp, 15).rectTransform;
 
-            menu = new GameObject("Menu", typeof(RectTransform));
-            Stretch((RectTransform)menu.transform, root);
+            menu = Fill(Box(root, "Menu", Mid, Mid, Vector2.zero, Vector2.zero)).gameObject;
             var catcher = Panel(menu.transform, "Catch", new Color32(0, 0, 0, 0), 0, Mid, Mid, Vector2.zero, Vector2.zero);
-            Stretch(catcher.rectTransform, menu.transform);
+            Fill(catcher.rectTransform);
             Press(catcher, CloseMenu);
             menuCard = Panel(menu.transform, "Card", Pal.PanelHi, 10, Vector2.zero, TopLeft, Vector2.zero, new Vector2(250f, 40f)).rectTransform;
             Appear.On(menu, menuCard);
@@ -628,25 +648,6 @@ namespace Calritia.Game
             text.rectTransform.sizeDelta = new Vector2(width, 22f);
             tag.rectTransform.sizeDelta = new Vector2(width + 28f, 36f);
             return shown;
-        }
-
-        GameObject Sheet(string name, Vector2 size, out RectTransform card)
-        {
-            var back = Panel(root, name, Pal.Alpha(Pal.Night, 0.6f), 0, Mid, Mid, Vector2.zero, Vector2.zero);
-            Stretch(back.rectTransform, root);
-            card = Panel(back.transform, "Card", Pal.Sheet, 16, Mid, Mid, Vector2.zero, size).rectTransform;
-            Appear.On(back.gameObject, card);
-            back.gameObject.SetActive(false);
-            return back.gameObject;
-        }
-
-        static void Stretch(RectTransform rect, Transform parent)
-        {
-            rect.SetParent(parent, false);
-            rect.anchorMin = Vector2.zero;
-            rect.anchorMax = Vector2.one;
-            rect.sizeDelta = Vector2.zero;
-            rect.anchoredPosition = Vector2.zero;
         }
 
         /// <summary>Takes the press on a tool pill, so the tool can be dragged out onto the map.</summary>

@@ -77,7 +77,7 @@ namespace Calritia.Game
             Transform root = canvas.transform;
 
             // the title: a page on the left, the map to its right, the pills in the corner
-            title = Fill(Hud.Box(root, "Title", Mid, Mid, Vector2.zero, Vector2.zero)).gameObject;
+            title = Hud.Fill(Hud.Box(root, "Title", Mid, Mid, Vector2.zero, Vector2.zero)).gameObject;
             var page = Hud.Panel(title.transform, "Page", Pal.Alpha(Pal.Panel, 0.96f), 18, TopLeft, TopLeft, Vector2.zero, Vector2.zero).rectTransform;
             page.anchorMin = Vector2.zero;
             page.offsetMin = new Vector2(20, 20);
@@ -134,7 +134,7 @@ namespace Calritia.Game
             if (scores.On) namePill = Pill(scores.Name, () => ShowNaming(true));
 
             var hi = Hud.Panel(root, "Welcome", Pal.Night, 0, Mid, Mid, Vector2.zero, Vector2.zero);
-            WelcomeRect = Fill(hi.rectTransform);
+            WelcomeRect = Hud.Fill(hi.rectTransform);
             welcome = hi.gameObject;
             Hud.Press(hi, CloseWelcome);
             hello = new[] {
@@ -337,16 +337,8 @@ namespace Calritia.Game
             }
         }
 
-        /// <summary>A sheet: a dimmed backdrop over everything, holding a card that appears.</summary>
-        GameObject Sheet(string name, float w, float h, out RectTransform card)
-        {
-            var back = Hud.Panel(canvas.transform, name, Pal.Alpha(Pal.Ink, 0.45f), 0, Mid, Mid, Vector2.zero, Vector2.zero);
-            Fill(back.rectTransform);
-            card = Hud.Panel(back.transform, "Card", Pal.Sheet, 16, Mid, Mid, Vector2.zero, new Vector2(w, h)).rectTransform;
-            Appear.On(back.gameObject, card);
-            back.gameObject.SetActive(false);
-            return back.gameObject;
-        }
+        GameObject Sheet(string name, float w, float h, out RectTransform card) =>
+            Hud.Sheet(canvas.transform, name, Pal.Alpha(Pal.Ink, 0.45f), new Vector2(w, h), out card);
 
         static Text Say(RectTransform card, string text, int size, Color32 color, float y, float h, bool bold = false) =>
             Hud.Label(card, text, size, color, TextAnchor.UpperCenter, Top, Top, new Vector2(0, y), new Vector2(card.sizeDelta.x - 48, h), bold);
@@ -363,7 +355,7 @@ namespace Calritia.Game
         static Image Knob(Transform parent, string text, Vector2 anchor, Vector2 position, Vector2 size, int radius, int font, Action act)
         {
             var knob = Hud.Panel(parent, text, Pal.PanelHi, radius, anchor, anchor, position, size);
-            Fill(Hud.Label(knob.transform, text, font, Pal.Cream, TextAnchor.MiddleCenter, Mid, Mid, Vector2.zero, Vector2.zero).rectTransform);
+            Hud.Fill(Hud.Label(knob.transform, text, font, Pal.Cream, TextAnchor.MiddleCenter, Mid, Mid, Vector2.zero, Vector2.zero).rectTransform);
             Hud.Press(knob, act);
             return knob;
         }
@@ -377,13 +369,5 @@ namespace Calritia.Game
         }
 
         static void Fit(Image pill) => pill.rectTransform.sizeDelta = new Vector2(Ink(pill).preferredWidth + 32, pill.rectTransform.sizeDelta.y);
-
-        static RectTransform Fill(RectTransform r)
-        {
-            r.anchorMin = Vector2.zero;
-            r.anchorMax = Vector2.one;
-            r.anchoredPosition = r.sizeDelta = Vector2.zero;
-            return r;
-        }
     }
 }

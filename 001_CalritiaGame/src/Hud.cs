@@ -585,7 +585,6 @@ namespace Calritia.Game
         {
             if (sim == null || sim.GameOver) return;
             sim.GameOver = true;
-            sim.Events.Add(new SimEvent(SimEventType.GameOver, null));
         }
 
         void Options(Upgrade[] pending)

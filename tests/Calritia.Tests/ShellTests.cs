@@ -43,7 +43,7 @@ namespace Calritia.Tests
             Player.Frame();
         }
 
-        static RectTransform Find(Transform under, string text)
+        internal static RectTransform Find(Transform under, string text)
         {
             var label = under.GetComponent<Text>();
             if (label != null && label.text == text) return (RectTransform)under.parent;

@@ -16,7 +16,8 @@ namespace UnityEngine
         static bool dirty;
 
         // where Unity keeps a Linux player's preferences
-        static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+        static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData,
+            Environment.SpecialFolderOption.Create),
             "unity3d", "DefaultCompany", Player.product, "prefs.json");
 
         static Dictionary<string, object> Store

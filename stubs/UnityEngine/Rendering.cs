@@ -1,5 +1,5 @@
 // A stand-in for the Unity engine: camera, meshes, materials, textures, sprites, fonts,
-// resources and sound. They keep their data; nothing is drawn or played.
+// resources and sound. Meshes keep their data, textures and sounds their size; nothing is drawn or played.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -83,10 +83,8 @@ namespace UnityEngine
         public Material(Shader shader)
         {
             if (shader == null) throw new ArgumentNullException(nameof(shader));
-            this.shader = shader;
         }
 
-        public Shader shader { get; }
         public Texture mainTexture { get; set; }
     }
 
@@ -105,15 +103,13 @@ namespace UnityEngine
 
     public sealed class Texture2D : Texture
     {
-        Color32[] pixels;
-
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             this.width = width;
             this.height = height;
         }
 
-        public void SetPixels32(Color32[] colors) => pixels = (Color32[])colors.Clone();
+        public void SetPixels32(Color32[] colors) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
     }
 
@@ -121,12 +117,11 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public float pixelsPerUnit { get; private set; }
         /// <summary>Left, bottom, right, top edges that do not stretch, in pixels.</summary>
         public Vector4 border { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border = default) =>
-            new Sprite { texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit, border = border };
+            new Sprite { texture = texture, rect = rect, border = border };
     }
 
     public sealed class Font : Object { }

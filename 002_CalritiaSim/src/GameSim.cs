@@ -166,7 +166,7 @@ public sealed class GameSim
         // An elbowed track is checked as two straight pieces so rivers crossed by either arm
         // count.
         return Geo.Elbow(a, b, diagonalFirst, out var mid)
-            ? StraightCrossings(a, mid) + StraightCrossings(mid, b)
+            ? StraightCrossings(a, mid) + StraightCrossings(mid, b, bentFrom: a)
             : StraightCrossings(a, b);
     }
 
@@ -180,12 +180,29 @@ public sealed class GameSim
         return Geo.Bends(pos, loop);
     }
 
-    int StraightCrossings(P2 a, P2 b)
+    /// <summary>
+    /// Rivers the straight track from a to b crosses; bentFrom is where the track comes from when
+    /// it bends at a.
+    /// </summary>
+    int StraightCrossings(P2 a, P2 b, P2? bentFrom = null)
     {
         int n = 0;
         foreach (var w in City.Water)
+        {
+            // A river that meets the track at one of its own bends, or runs along it for a while,
+            // crosses there once if it goes on to the other side from the one it came from; so does
+            // a track that bends on the river.
+            int came = Geo.Side(a, b, w.Points[0]);
             for (int i = 0; i + 1 < w.Points.Length; i++)
-                if (Geo.SegmentsCross(a, b, w.Points[i], w.Points[i + 1])) n++;
+            {
+                P2 p = w.Points[i], q = w.Points[i + 1];
+                int goes = Geo.Side(a, b, q);
+                if (Geo.SegmentsCross(a, b, p, q)
+                    || (goes != 0 && goes == -came && Geo.Inside(a, b, p))
+                    || (bentFrom is P2 f && Geo.Inside(p, q, a) && Geo.Side(p, q, b) * Geo.Side(p, q, f) < 0)) n++;
+                if (goes != 0) came = goes;
+            }
+        }
         return n;
     }
 

@@ -17,6 +17,17 @@ public static class Geo
         float d1 = Cross(b - a, c - a), d2 = Cross(b - a, d - a), d3 = Cross(d - c, a - c), d4 = Cross(d - c, b - c);
         return d1 * d2 < 0 && d3 * d4 < 0;
     }
+    /// <summary>
+    /// Which side of line AB p lies on: 1 or -1, whichever end is given first, or 0 on the line.
+    /// It takes the same products as SegmentsCross, so the two agree on what touches.
+    /// </summary>
+    public static int Side(P2 a, P2 b, P2 p)
+    {
+        if (Before(b, a)) { (a, b) = (b, a); }
+        return MathF.Sign(Cross(b - a, p - a));
+    }
+    /// <summary>Does p lie on segment AB strictly between its ends?</summary>
+    public static bool Inside(P2 a, P2 b, P2 p) => Side(a, b, p) == 0 && Dot(p - a, b - a) > 0 && Dot(p - b, a - b) > 0;
     static float Cross(P2 a, P2 b) => a.X * b.Y - a.Y * b.X;
     static bool Before(P2 p, P2 q) => p.X < q.X || (p.X == q.X && p.Y < q.Y);
 

@@ -123,6 +123,15 @@ namespace Calritia.Tests
             Assert.Equal(1, sim.BridgesFree);
         }
 
+        [Theory]
+        [InlineData("toshkent", 0f, 0f, -2.35f, 0.25f, false, 1)]    // the Anhor bends on the track and goes on across it
+        [InlineData("guliston", 0.05f, -4.25f, -0.5f, 4.1f, true, 1)] // the Döstlik runs along the track, then leaves on the other side
+        [InlineData("guliston", 1.8f, 0.45f, 0.3f, 3.3f, true, 0)]    // and here turns back to the side it came from
+        [InlineData("toshkent", 0f, 0f, 1f, -1.8f, true, 1)]         // the track bends on the Salor and goes on across it
+        public void RiverMeetingTheTrackAtABendIsCrossedOnlyIfItGoesOn(string city, float ax, float ay, float bx, float by,
+            bool diagonalFirst, int crossings) =>
+            Assert.Equal(crossings, new GameSim(Cities.ById(city), 1).Crossings(new P2(ax, ay), new P2(bx, by), diagonalFirst));
+
         [Fact]
         public void RedrawnLineKeepsItsTramsInPlace()
         {

@@ -15,30 +15,30 @@ namespace Calritia.Sim
             {
                 // A new line only scores if a tram is free to run it and every unlocked line is
                 // already active; otherwise it ranks below anything else.
-                bool lineUseful = sim.TramsFree > 0 && !(sim.ActiveLineCount < sim.UnlockedLines);
-                int bi = 0, bs = -1;
+                bool lineUseful = sim.TramsFree > 0 && sim.ActiveLineCount >= sim.UnlockedLines;
+                int bestIndex = 0, bestScore = -1;
                 for (int i = 0; i < sim.Pending.Length; i++)
                 {
                     Upgrade u = sim.Pending[i];
                     // Ranking is Line 4 when useful, Carriage 3, Hub 2, any other upgrade 1; ties
                     // keep the earliest offer since only a strictly higher score replaces it.
                     int s = u == Upgrade.Hub ? 2 : u == Upgrade.Carriage ? 3 : u == Upgrade.Line ? (lineUseful ? 4 : 0) : 1;
-                    if (s > bs) { bs = s; bi = i; }
+                    if (s > bestScore) { bestScore = s; bestIndex = i; }
                 }
-                sim.ChooseUpgrade(bi);
+                sim.ChooseUpgrade(bestIndex);
             }
             foreach (Station s in sim.Stations) if (!sim.OnAnyLine(s)) Connect(sim, s);
-            for (; sim.TramsFree > 0; )
+            while (sim.TramsFree > 0)
             {
-                Line l = Busiest(sim, x => x.Trams.Count < 4);
+                Line l = Busiest(sim, x => x.Trams.Count < GameSim.MaxTramsPerLine);
                 if (l == null || !sim.AddTram(l)) break;
             }
-            for (; sim.CarriagesFree > 0; )
+            while (sim.CarriagesFree > 0)
             {
-                Line l = Busiest(sim, x => x.Trams.Exists(t => t.Carriages < 3));
+                Line l = Busiest(sim, x => x.Trams.Exists(t => t.Carriages < GameSim.MaxCarriages));
                 if (l == null || !sim.AddCarriage(l)) break;
             }
-            for (; sim.HubsFree > 0; )
+            while (sim.HubsFree > 0)
             {
                 Station s = null;
                 foreach (Station t in sim.Stations) if (!t.Hub && (s == null || t.Waiting.Count > s.Waiting.Count)) s = t;
@@ -55,10 +55,10 @@ namespace Calritia.Sim
             void Consider(Line line, List<Station> stops, float cost)
             {
                 if (cost >= bestCost || !sim.CanSetStops(line, stops, false)) return;
-                int old = sim.CountBridges(line.Stops, line.Loop), nw = sim.CountBridges(stops, false);
+                int oldBridges = sim.CountBridges(line.Stops, line.Loop), newBridges = sim.CountBridges(stops, false);
                 // A candidate that adds bridges must leave enough for the other unserved stations;
                 // the line's current bridges are credited back first.
-                if (nw > old && sim.BridgesUsed - old + nw > sim.Bridges - reserved) return;
+                if (newBridges > oldBridges && sim.BridgesUsed - oldBridges + newBridges > sim.Bridges - reserved) return;
                 bestCost = cost; bestLine = line; bestStops = stops;
             }
             // Bridges each other unserved station needs to be reached are held back so linking
@@ -83,9 +83,9 @@ namespace Calritia.Sim
                     if (other == target) continue;
                     // On an empty map a new line costs only its length; otherwise it carries 1.2
                     // extra so extending an existing line wins near-ties.
-                    float pen = P2.Dist(other.Pos, target.Pos) + (sim.ActiveLineCount == 0 ? 0f : 1.2f);
-                    Consider(free, new List<Station>() { other, target }, pen);
-                    Consider(free, new List<Station>() { target, other }, pen);
+                    float cost = P2.Dist(other.Pos, target.Pos) + (sim.ActiveLineCount == 0 ? 0f : 1.2f);
+                    Consider(free, new List<Station>() { other, target }, cost);
+                    Consider(free, new List<Station>() { target, other }, cost);
                 }
             // Inserting mid-line is tried only when no end extension or new line fit the bridge
             // and stop rules.
@@ -95,12 +95,12 @@ namespace Calritia.Sim
                     if (!l.Active || l.Loop) continue;
                     List<Station> rev = new List<Station>(l.Stops);
                     rev.Reverse();
-                    foreach (List<Station> arr in new List<Station>[] { l.Stops, rev })
-                        for (int pos = 0; pos <= arr.Count; pos++)
+                    foreach (List<Station> order in new List<Station>[] { l.Stops, rev })
+                        for (int pos = 0; pos <= order.Count; pos++)
                         {
-                            List<Station> stops = new List<Station>(arr);
+                            List<Station> stops = new List<Station>(order);
                             stops.Insert(pos, target);
-                            Consider(l, stops, AddedLength(arr, pos, target));
+                            Consider(l, stops, AddedLength(order, pos, target));
                         }
                 }
             if (bestLine != null) sim.SetStops(bestLine, bestStops, false);

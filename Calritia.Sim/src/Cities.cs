@@ -7,8 +7,8 @@ namespace Calritia.Sim
 
         /// <summary>
         /// Each builder returns a new CityDef with Name, Center, Stations and Water filled in; Id
-        /// and Rules stay unset until All passes the city through With. Each StationDef takes a
-        /// display name, map x and y, a Kind, then latitude and longitude. Map y rises with
+        /// stays unset and Rules default until All passes the city through With. Each StationDef
+        /// takes a display name, map x and y, a Kind, then latitude and longitude. Map y rises with
         /// latitude and map x with longitude. For example, Vokzal sits at y -2.52 with latitude
         /// 40.76296, south of Eski şahar at y -0.27 with 40.78641. Stations are listed roughly by
         /// growing distance from the middle of the map, and the array keeps that order.
@@ -16,8 +16,8 @@ namespace Calritia.Sim
         public static CityDef Andijon() {
             var c = new CityDef();
             c.Name = "Andijon";
-            // Center is a map point, not a station; here it sits between Eski şahar at (-0.14,
-            // -0.27) and Maydonbozor at (-0.3, 0.99) rather than on either one.
+            // Center is a map point, not a station; here it sits south-west of Eski şahar at
+            // (-0.14, -0.27) rather than on it.
             c.Center = new P2(-0.3f, -0.6f);
             c.Stations = new[] {
                 new StationDef("Eski şahar", -0.14f, -0.27f, Kind.Bozor, 40.78641, 72.34473),
@@ -902,8 +902,8 @@ namespace Calritia.Sim
         /// <summary>
         /// Sets Id and Rules on the instance it is given and returns that same instance, so it only
         /// suits cities fresh from a builder. The builders never set Id or Rules themselves, so a
-        /// CityDef taken straight from a builder such as Andijon() has neither until it passes
-        /// through here.
+        /// CityDef taken straight from a builder such as Andijon() has no Id and default Rules
+        /// until it passes through here.
         /// </summary>
         static CityDef With(CityDef city, string id, CityRules rules) {
             city.Id = id;

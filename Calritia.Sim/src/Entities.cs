@@ -15,7 +15,7 @@ namespace Calritia.Sim
         /// A hub holds 14 waiting passengers before counting as over capacity, an ordinary station
         /// 6.
         /// </summary>
-        public int Capacity { get { return Hub ? 14 : 6; } }
+        public int Capacity { get { return Hub ? GameSim.HubCapacity : GameSim.StationCapacity; } }
         /// <summary>
         /// Over is true only once the queue exceeds Capacity, so exactly Capacity waiting is still
         /// fine.
@@ -41,7 +41,7 @@ namespace Calritia.Sim
         /// <summary>
         /// Each carriage adds six seats to the base six; two carriages give 6 * 3 = 18 riders.
         /// </summary>
-        public int Capacity { get { return 6 * (1 + Carriages); } }
+        public int Capacity { get { return GameSim.TramSeats * (1 + Carriages); } }
         public bool AtStop = true;
     }
 

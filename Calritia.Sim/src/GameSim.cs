@@ -69,7 +69,7 @@ public sealed class GameSim
     /// <summary>The spacing rule is on by default.</summary>
     public bool HoldForSpacing = true;
 
-    readonly System.Random rng;
+    readonly Random rng;
     readonly List<StationDef> pool = new();
     /// <summary>
     /// Rows are rebuilt whole in RebuildRoutes; indices are station ids, which equal their position
@@ -98,7 +98,7 @@ public sealed class GameSim
         UnlockedLines = Math.Min(MaxLines, city.Rules.Lines);
         TramsFree = city.Rules.Trams;
         Bridges = city.Rules.Bridges;
-        rng = new System.Random(seed);
+        rng = new Random(seed);
         for (int i = 0; i < MaxLines; i++) Lines[i] = new Line { Id = i };
         tripTime = new float[KindCount][];
         pool.AddRange(city.Stations);
@@ -361,7 +361,7 @@ public sealed class GameSim
             OpenNext();
             // Gaps grow with the station count; for example 10 stations and Growth 1 give 17 + 13
             // + 0..6, so 30 to 36 seconds.
-            stationTimer = (17f + TramSpeed * Stations.Count + (float)rng.NextDouble() * 6f)
+            stationTimer = (17f + 1.3f * Stations.Count + (float)rng.NextDouble() * 6f)
                            / City.Rules.Growth;
             // Rebuilt at once so the new station has tripTime entries before riders and trams use
             // them.
@@ -374,7 +374,7 @@ public sealed class GameSim
         var featured = FeaturedToday;
         // A featured day speeds spawning by 1.15; a day with no planned kind slows it to 0.9; a
         // planned kind with no station yet leaves 1.
-        float rate = (featured != null ? FeaturedDayRate : (FeaturedKind(Day) == null ? 0.9f : 1f))
+        float rate = (featured != null ? FeaturedDayRate : (FeaturedKind(Day) == null ? QuietDayRate : 1f))
                      * City.Rules.Demand;
         foreach (var s in Stations)
         {
@@ -545,15 +545,15 @@ public sealed class GameSim
         }
         // For example, 1 free after reserves and a cheapest candidate of 3 grants 2 extra bridges;
         // when free suffices, nothing is added.
-        int granted = Math.Max(free, fewest);
+        int budget = Math.Max(free, fewest);
         var affordable = new List<StationDef>();
         for (int i = 0; i < candidates.Count; i++)
-            if (cost[i] <= granted) affordable.Add(candidates[i]);
-        Bridges += granted - free;
+            if (cost[i] <= budget) affordable.Add(candidates[i]);
+        Bridges += budget - free;
 
         var st = Open(affordable[rng.Next(affordable.Count)]);
         // One BridgeGranted event per bridge added.
-        for (int i = free; i < granted; i++) Events.Add(new SimEvent(SimEventType.BridgeGranted, st, st.Kind));
+        for (int i = free; i < budget; i++) Events.Add(new SimEvent(SimEventType.BridgeGranted, st, st.Kind));
     }
 
     void SpawnPassenger(Station s, Kind? featured)
@@ -623,7 +623,7 @@ public sealed class GameSim
             float ride = RideAhead(t, rider.Dest);
             // A rider leaves if nothing ahead reaches the goal, or if waiting here beats riding on
             // by more than 8 s.
-            if (ride >= NoRoute || tripTime[(int)rider.Dest][at.Id] + 8f < ride)
+            if (ride >= NoRoute || tripTime[(int)rider.Dest][at.Id] + TransferPenalty < ride)
             {
                 t.Riders.RemoveAt(i);
                 SetDown(at, rider);
@@ -671,7 +671,7 @@ public sealed class GameSim
         var trip = tripTime[(int)kind];
         var leg = legTime[line.Id];
         int n = line.Stops.Count;
-        float best = float.PositiveInfinity;
+        float best = NoRoute;
         float at = 0f;
         int j = t.Idx;
         for (int step = 1; step < n; step++)
@@ -742,7 +742,7 @@ public sealed class GameSim
         float cycle = Cycle(line);
         if (cycle <= 0f) return false;
         float at = Phase(t);
-        float mine = float.MaxValue;
+        float nearestGap = float.MaxValue;
         int count = 0;
         foreach (var o in line.Trams)
         {
@@ -751,13 +751,13 @@ public sealed class GameSim
             count++;
             if (ReferenceEquals(o, t)) continue;
             float gap = ((Phase(o) - at) % cycle + cycle) % cycle;
-            // Two trams at the same phase: the earlier in the list sees the other at gap 0 and
-            // holds, the later sees a full cycle and goes.
+            // Two trams at the same phase: the later in the list sees the other at gap 0 and
+            // holds, the earlier sees a full cycle and goes.
             if (gap < 0.001f) gap = line.Trams.IndexOf(o) < line.Trams.IndexOf(t) ? 0f : cycle;
-            mine = Math.Min(mine, gap);
+            nearestGap = Math.Min(nearestGap, gap);
         }
         // For example, 3 trams on a 60 s cycle hold when the tram ahead is under 17 s away.
-        return count > 1 && mine < SpacingShare * cycle / count;
+        return count > 1 && nearestGap < SpacingShare * cycle / count;
     }
 
     static void FaceInward(Tram t)

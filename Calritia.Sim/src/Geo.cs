@@ -88,8 +88,8 @@ public static class Geo
             }
             result[i] = diag;
             // carry the direction in which this leg arrives at b (its last segment) for the next leg's comparison
-            P2 outsegted = Elbow(a, b, diag, out P2 e) ? b - e : b - a;
-            prevDir = Unit(outsegted);
+            P2 lastSeg = Elbow(a, b, diag, out P2 e) ? b - e : b - a;
+            prevDir = Unit(lastSeg);
             havePrev = true;
         }
         return result;

@@ -1,8 +1,6 @@
 namespace Calritia.Sim;
 
-/// <summary>
-/// Order-sensitive if these values are stored or compared numerically.
-/// </summary>
+/// <summary>The choices offered at the end of a week.</summary>
 public enum Upgrade { Line, Carriage, Bridges, Hub }
 
 /// <summary>Events raised by the simulation.</summary>

@@ -106,8 +106,8 @@ namespace Calritia.Game
 
         static byte Coverage(Func<float, float, float> depth, int px, int py)
         {
-            // The pixel centre maps to -1 to 1 and is then widened by Extent, so the 24-unit grid
-            // overshoots the cell a little and strokes at the edge are not cut off.
+            // The pixel centre maps to -1 to 1 and is then widened by Extent, so the cell reaches a
+            // little past the 24-unit grid and strokes at the edge are not cut off.
             var x = ((px + 0.5f) / Cell * 2f - 1f) * Extent;
             var y = ((py + 0.5f) / Cell * 2f - 1f) * Extent;
 
@@ -224,14 +224,14 @@ namespace Calritia.Game
         static float[] RoundSquare(float cx, float cy, float half, float r)
         {
             var points = new List<float>();
-            float[] signs = { 1f, -1f, -1f, 1f };
-            float[] spin = { 1f, 1f, -1f, -1f };
+            float[] xSign = { 1f, -1f, -1f, 1f };
+            float[] ySign = { 1f, 1f, -1f, -1f };
             for (var corner = 0; corner < 4; corner++)
             {
                 // Each corner's arc is centred half minus r from the middle, so the straight edges
                 // reach exactly half from the centre.
-                var ox = cx + signs[corner] * (half - r);
-                var oy = cy + spin[corner] * (half - r);
+                var ox = cx + xSign[corner] * (half - r);
+                var oy = cy + ySign[corner] * (half - r);
                 for (var step = 0; step <= 8; step++)
                 {
                     // Corners go in quarter turns of nine points each, and the first point is
@@ -322,27 +322,27 @@ namespace Calritia.Game
             }
             // The texture is drawn at four times the radius; radius 6 gives a corner of 24 pixels
             // and a side of 52.
-            var diameter = radius * 4;
-            var side = diameter * 2 + 4;
+            var corner = radius * 4;
+            var side = corner * 2 + 4;
             var texture = new Texture2D(side, side, TextureFormat.RGBA32, false)
             {
                 wrapMode = TextureWrapMode.Clamp,
                 filterMode = FilterMode.Bilinear,
             };
             var pixels = new Color32[side * side];
-            var low = (side - 1) * 0.5f;
+            var mid = (side - 1) * 0.5f;
             // straight is half the flat stretch between the corners; pixels inside it take a
             // corner distance of zero and come out opaque.
-            var straight = side * 0.5f - diameter;
+            var straight = side * 0.5f - corner;
             for (var y = 0; y < side; y++)
             {
                 for (var x = 0; x < side; x++)
                 {
-                    var cx = Mathf.Max(0f, Mathf.Abs(x - low) - straight);
-                    var cy = Mathf.Max(0f, Mathf.Abs(y - low) - straight);
+                    var cx = Mathf.Max(0f, Mathf.Abs(x - mid) - straight);
+                    var cy = Mathf.Max(0f, Mathf.Abs(y - mid) - straight);
                     // The edge sits half a pixel inside the texture, and the alpha fades over one
                     // pixel across it.
-                    var d = Mathf.Sqrt(cx * cx + cy * cy) - (diameter - 0.5f);
+                    var d = Mathf.Sqrt(cx * cx + cy * cy) - (corner - 0.5f);
                     pixels[y * side + x] =
                         new Color32(255, 255, 255, (byte)(Mathf.Clamp01(0.5f - d) * 255));
                 }
@@ -351,7 +351,7 @@ namespace Calritia.Game
             texture.Apply(false, true);
             // The border takes the whole corner plus one pixel, so only the middle strip
             // stretches.
-            var slice = diameter + 1f;
+            var slice = corner + 1f;
             sprite = Sprite.Create(
                 texture,
                 new Rect(0, 0, side, side),

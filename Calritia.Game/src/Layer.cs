@@ -41,8 +41,8 @@ namespace Calritia.Game
 
         public void Clear()
         {
-            // The four lists stay the same length for vertices, colours and uvs; only Vert adds to
-            // them, which keeps them in step.
+            // The lists of vertices, colours and uvs stay the same length; only Vert adds to them,
+            // which keeps them in step.
             verts.Clear(); colors.Clear(); uvs.Clear(); tris.Clear();
         }
 
@@ -139,14 +139,14 @@ namespace Calritia.Game
                 // (up), 0.25 gives 0 degrees (right).
                 float ang = Mathf.PI * .5f - a * Mathf.PI * 2f;
                 Vector2 dir = new Vector2(Mathf.Cos(ang), Mathf.Sin(ang));
-                int ii = Vert(center + dir * inner, c);
-                int oo = Vert(center + dir * outer, c);
+                int curIn = Vert(center + dir * inner, c);
+                int curOut = Vert(center + dir * outer, c);
                 if (prevIn >= 0)
                 {
-                    tris.Add(prevIn); tris.Add(prevOut); tris.Add(oo);
-                    tris.Add(prevIn); tris.Add(oo);      tris.Add(ii);
+                    tris.Add(prevIn); tris.Add(prevOut); tris.Add(curOut);
+                    tris.Add(prevIn); tris.Add(curOut);  tris.Add(curIn);
                 }
-                prevIn = ii; prevOut = oo;
+                prevIn = curIn; prevOut = curOut;
             }
         }
 
@@ -176,7 +176,7 @@ namespace Calritia.Game
                 Vector2 normal = new Vector2(-miter.y, miter.x);
                 // Widens the joint by 1/cos of half the bend so both edges stay width apart; the
                 // 0.4 floor caps it at 2.5 times, which is the mitre limit. A 90 degree bend gives
-                // cos 45 degrees, about 1.41.
+                // 1 / cos 45 degrees, about 1.41.
                 float stretch = 1f / Mathf.Max(.4f, Vector2.Dot(normal,
                     new Vector2(-dirOut.y, dirOut.x)));
                 // Each point adds one vertex per side; consecutive pairs form a quad of two

@@ -41,13 +41,13 @@ namespace Calritia.Game
         /// An Overcrowd of 45 or more fills the arc and gives the strongest tint; values of 0 or
         /// below give nothing.
         /// </summary>
-        public static float Crowding(Station s) => Mathf.Clamp01(s.Overcrowd / 45f);
+        public static float Crowding(Station s) => Mathf.Clamp01(s.Overcrowd / GameSim.OvercrowdLimit);
 
         /// <summary>
         /// A line's Id is used directly as the index, so it must be below 7. Pal.Lines is indexed
         /// the same way.
         /// </summary>
-        private readonly List<Vector2>[][] paths = new List<Vector2>[7][];
+        private readonly List<Vector2>[][] paths = new List<Vector2>[GameSim.MaxLines][];
         private readonly Dictionary<int, List<int>> shared = new Dictionary<int, List<int>>();
         private readonly List<Vector2> scratch = new List<Vector2>();
         public readonly List<Handle> Handles = new List<Handle>();
@@ -84,11 +84,11 @@ namespace Calritia.Game
                 {
                     var dst = paths[l.Id][s] ?? (paths[l.Id][s] = new List<Vector2>(Samples + 1));
                     dst.Clear();
-                    var others = shared[PairKey(l.Stops[s], l.Stops[(s + 1) % l.Stops.Count])];
+                    var group = shared[PairKey(l.Stops[s], l.Stops[(s + 1) % l.Stops.Count])];
                     // This centres the group of lines sharing a stop pair on the true track. Three
                     // lines get offsets of -0.2, 0 and +0.2; two lines get -0.1 and +0.1; a line
                     // on its own gets 0.
-                    var lateral = (others.IndexOf(l.Id) - (others.Count - 1) / 2f) * SharedGap;
+                    var lateral = (group.IndexOf(l.Id) - (group.Count - 1) / 2f) * SharedGap;
                     SampleSegment(l.Stops, l.Loop, s, l.Bends[s], lateral, dst);
                 }
             }
@@ -113,8 +113,7 @@ namespace Calritia.Game
             if (from.Id > to.Id) lateral = -lateral;
 
             shape.Clear();
-            var bend = default(P2);
-            if (Geo.Elbow(from.Pos, to.Pos, diagonalFirst, out bend))
+            if (Geo.Elbow(from.Pos, to.Pos, diagonalFirst, out var bend))
             {
                 var corner = V(bend);
                 var d1 = (corner - a).normalized;
@@ -130,10 +129,10 @@ namespace Calritia.Game
                 corner += m * (lateral / Vector2.Dot(m, n1));
                 // The corner radius is capped at half the shorter leg, so the rounded arc never
                 // runs past either end of the segment.
-                var rr = Mathf.Min(CornerRadius, Mathf.Min((corner - a).magnitude,
-                                                           (b - corner).magnitude) * 0.5f);
-                var inC = corner - d1 * rr;
-                var outC = corner + d2 * rr;
+                var radius = Mathf.Min(CornerRadius, Mathf.Min((corner - a).magnitude,
+                                                               (b - corner).magnitude) * 0.5f);
+                var inC = corner - d1 * radius;
+                var outC = corner + d2 * radius;
                 shape.Add(a);
                 // The corner is a quadratic Bezier with Samples / 5 + 1 points, which is 9 points
                 // when Samples is 40.
@@ -159,7 +158,7 @@ namespace Calritia.Game
             float acc = 0f;
             for (int k = 0; k <= Samples; k++)
             {
-                float target = total * k / (float)Samples;
+                float target = total * k / Samples;
                 // The walk stops while i + 1 is still the last valid index, so shape[i + 1] always
                 // exists. The final sample clamps to the end point.
                 while (i + 2 < shape.Count)
@@ -202,7 +201,7 @@ namespace Calritia.Game
             if (to == from) to = from > 0 ? from - 1 : 1;
             float progress = tram.T;
             if (!tram.AtStop && Lead > 0f)
-                progress = Mathf.Min(1f, progress + 1.3f * Lead /
+                progress = Mathf.Min(1f, progress + GameSim.TramSpeed * Lead /
                     Mathf.Max(0.05f, Geo.RouteLength(line.Stops[from].Pos, line.Stops[to].Pos)));
             float eased = tram.AtStop ? 0f : Mathf.SmoothStep(0f, 1f, progress);
             bool forward = line.Loop ? to == (from + 1) % count : to == from + 1;
@@ -312,8 +311,8 @@ namespace Calritia.Game
             tramIcons = new Layer(parent, "TramIcons", tex, 31);
             // The rider queue draws above the tram layers, so a waiting rider is never
             // occluded by a tram.
-            riders = new Layer(parent, "Riders", tex, Samples);
-            fx = new Layer(parent, "Fx", flat, Samples + 10);
+            riders = new Layer(parent, "Riders", tex, 40);
+            fx = new Layer(parent, "Fx", flat, 50);
             DrawBackground(city);
         }
 
@@ -358,7 +357,7 @@ namespace Calritia.Game
             // An urgent beat grows further (0.42) and fades faster (0.32 s) than a warning beat
             // (0.3 over 0.6 s).
             Pulses.Add(Pulse.Ring(V(s.Pos), Pal.Danger, HaloRadius(s), 0.075f,
-                urgent ? HubCorner : 0.3f, urgent ? 1.6f / 5f : WarnFrom));
+                urgent ? 0.42f : 0.3f, urgent ? Motion.Pop : 0.6f));
         }
 
         public void ClearFx()
@@ -582,14 +581,14 @@ namespace Calritia.Game
             if (beats.TryGetValue(s, out var age))
             {
                 age += dt;
-                // 0.32 s matches Motion.Pop. When the beat expires it is removed, so beatAge
+                // A beat lasts Motion.Pop. When it expires it is removed, so beatAge
                 // returns to 0.
-                if (age >= 0.32f)
+                if (age >= Motion.Pop)
                     beats.Remove(s);
                 else
                 {
                     beats[s] = age;
-                    beatAge = 1 - Motion.Ease(age / 0.32f);
+                    beatAge = 1 - Motion.Ease(age / Motion.Pop);
                 }
             }
 
@@ -607,12 +606,11 @@ namespace Calritia.Game
             Mark(p, half, outline, s.Hub, Pal.TileGlyph, face);
             tileIcons.Sprite(p, Glyph(half, outline, s.Hub), Art.IconUv(s.Kind), Pal.TileGlyph);
 
-            float step = QueueStep;
             float start = QueueStart(s);
             for (int n = 0; n < s.Waiting.Count; n++)
             {
                 // Riders fill rows of QueueRow to the right, and each new row sits 0.25 lower.
-                var o = new Vector2(start + n % QueueRow * step, 0.12f - n / QueueRow * 0.25f);
+                var o = new Vector2(start + n % QueueRow * QueueStep, 0.12f - n / QueueRow * 0.25f);
                 // Riders over capacity are drawn in the danger colour.
                 var colour = n >= s.Capacity ? Pal.Danger : Pal.Cream;
                 riders.Sprite(p + o, 0.24f, Art.IconUv(s.Waiting[n].Dest), colour);
@@ -636,11 +634,11 @@ namespace Calritia.Game
                 }
                 trams.RoundRect(at, half + new Vector2(0.04f, 0.04f), 0.11f, angle, Pal.Night);
                 trams.RoundRect(at, half, 0.075f, angle, c);
-                for (int seat = 0; seat < 6; seat++)
+                for (int seat = 0; seat < GameSim.TramSeats; seat++)
                 {
                     // Each car shows at most 6 riders in two rows of three, and riders beyond the
                     // last car are not drawn.
-                    int r = car * 6 + seat;
+                    int r = car * GameSim.TramSeats + seat;
                     if (r >= tram.Riders.Count) break;
                     var o = dir * ((seat % 3 - 1) * 0.185f) + side * ((seat / 3 == 0 ? 1 : -1) * 0.072f);
                     tramIcons.Sprite(at + o, 0.125f, Art.IconUv(tram.Riders[r].Dest), Pal.Night);

@@ -104,7 +104,7 @@ namespace Calritia.Game
             }
             // An unknown city name, or no city at all, falls back to the plain theme; the name is
             // still kept in City.
-            var t = City != null && Themes.TryGetValue(City, out var island) ? island : Plain;
+            var t = City != null && Themes.TryGetValue(City, out var found) ? found : Plain;
             Night = Hex(night ? t.NightGround : t.Ground);
             Water = Hex(night ? t.NightWater : t.Water);
             // Cream holds the theme's ink, and most other colours are mixed between the ground and

@@ -43,7 +43,7 @@ namespace Calritia.Game
             // The step is capped at 0.1 seconds, so a stalled frame moves the transition forward
             // by a bounded amount instead of finishing it at once.
             progress = Motion.Step(
-                progress, true, 0.32f, Mathf.Min(Time.unscaledDeltaTime, 0.1f));
+                progress, true, Motion.Pop, Mathf.Min(Time.unscaledDeltaTime, 0.1f));
             Apply();
         }
 

@@ -13,7 +13,7 @@ namespace Calritia.Game
     /// Finding out <i>which</i> thing is being dragged belongs to the MapView.</summary>
     public sealed class GameRoot : MonoBehaviour
     {
-        // --- proof instruments for the -bek* switches below; nothing here is part of
+        // --- proof instruments for the -calritia* switches below; nothing here is part of
         // the game and none of it runs in a normal one.
 
         int tourStep;
@@ -123,7 +123,7 @@ namespace Calritia.Game
 
             // Read at call time each frame, so during the over step it sees the best after the run
             // was reported.
-            bool earned = Prefs.Top(cities[0].Id) >= 400;
+            bool earned = Prefs.Top(cities[0].Id) >= Cities.UnlockAt;
             Tour(step++, 2f, "over", null, cond: () => sim.GameOver && hud.OverShown && hud.OverNewBest
                 && (Shell.UnlockAll || earned == (hud.OverUnlocked == cities[1].Name)), shot: "s10-over");
             Tour(step++, 0f, "unlock-earned", null,
@@ -151,7 +151,7 @@ namespace Calritia.Game
                     cond: () => shell.NameOpen, shot: "s14-name");
                 Tour(step++, 0.1f, "name-rude", act: () => { shell.NameField.text = "ab"; hud.ClickAt(shell.NameSaveRect); },
                     cond: () => shell.NameOpen);
-                Tour(step++, SlowestBeat, "name-refused", null, cond: () => shell.NameOpen && scores.Name != "ab", shot: "s15-name-refused");
+                Tour(step++, 1.2f, "name-refused", null, cond: () => shell.NameOpen && scores.Name != "ab", shot: "s15-name-refused");
                 Tour(step++, 0.1f, "name-save", act: () => { shell.NameField.text = "Sinov Öyinçi"; hud.ClickAt(shell.NameSaveRect); },
                     cond: () => true);
                 Tour(step++, LostLook, "name-taken", null, cond: () => !shell.NameOpen && scores.Name == "Sinov Öyinçi");
@@ -287,7 +287,7 @@ namespace Calritia.Game
 
         Scores scores;
         string scoresArg;
-        bool scoresDown;   // -calritiaScoresDown: point the service at a port nothing listens on (proof only)
+        bool scoresDown;   // -calritiaScoresDown: the service is expected down (proof only)
 
         int gameSeed;
 
@@ -355,7 +355,7 @@ namespace Calritia.Game
             public Action Enter, Exit;
             public Action<float> During;     // what changes inside the beat (alarm proof)
             public string Shot;
-            public Func<bool> ShotWhen;      // default: the last sixth of the beat
+            public Func<bool> ShotWhen;      // default: the last 15% of the beat
         }
 
         enum Drawing { None, New, Extend, Insert }
@@ -410,7 +410,7 @@ namespace Calritia.Game
                 if (!uiDone.Contains("help-open")) { UiStep("help-open", hud.HelpRect, () => hud.HelpOpen); menuAt = Time.unscaledTime; }
                 else if (Time.unscaledTime - menuAt < 0.3f) { }
                 else if (shotDir != null && !shotsTaken.Contains("11-help")) Shot("11-help");
-                else if ((!uiDone.Contains("help-theme") || !uiDone.Contains("help-theme-back")))
+                else if (!uiDone.Contains("help-theme") || !uiDone.Contains("help-theme-back"))
                 {
                     // recorded only once the theme has actually changed with the page still open
                     string step = uiDone.Contains("help-theme") ? "help-theme-back" : "help-theme";
@@ -425,7 +425,7 @@ namespace Calritia.Game
                 var line = sim.Lines[0];
                 if (!uiDone.Contains("menu-open")) {
                     menuStop = line.Stops[line.Stops.Count - 1];
-                    OpenMenu(MapView.V(menuStop.Pos), (Vector2)cam.WorldToScreenPoint(MapView.V(menuStop.Pos)));
+                    OpenMenu(MapView.V(menuStop.Pos), cam.WorldToScreenPoint(MapView.V(menuStop.Pos)));
                     uiDone.Add("menu-open"); menuAt = Time.unscaledTime;
                 } else if (shotDir != null && hud.MenuOpen && Time.unscaledTime - menuAt > 0.15f && shotsTaken.Add("menu"))
                     Shot("10-menu");
@@ -539,8 +539,8 @@ namespace Calritia.Game
             Add(new Beat { Name = "to-pin", Length = 0.3f, To = () => StopAt(1) });
             Add(new Beat { Name = "pin", Length = 0.15f, To = () => StopAt(1), Held = true });
             Add(new Beat { Name = "pin-release", Length = 0.4f, To = () => StopAt(1),
-                Exit = () => { bool proof = pinned.Contains(sim.Stations[1]);
-                               Debug.Log($"PINTEST pinned={proof} lineStops={first.Stops.Count} ok={proof && first.Stops.Count == 3}");
+                Exit = () => { bool isPinned = pinned.Contains(sim.Stations[1]);
+                               Debug.Log($"PINTEST pinned={isPinned} lineStops={first.Stops.Count} ok={isPinned && first.Stops.Count == 3}");
                                shown[2] = CoachShows(2); } });
 
             // the tram pill, pressed through the same EventSystem path a pointer takes,
@@ -579,10 +579,10 @@ namespace Calritia.Game
             {
                 stop = sim.Stations[index];
                 while (stop.Waiting.Count <= stop.Capacity + 6) stop.Waiting.Add(new Passenger { Dest = stop.Kind });
-                stop.Overcrowd = crowding * 45f;
+                stop.Overcrowd = crowding * GameSim.OvercrowdLimit;
                 warnTicks = urgentTicks = 0;
             }
-            bool Red() => hud.NameColor(index) == (Color)Pal.Danger;
+            bool Red() => hud.NameColor(index) == Pal.Danger;
             bool Named() => hud.NameColor(index).a > 0f;
 
             Add(new Beat { Name = "warn", Length = 1.7f, Enter = () => Crowd(0.62f), Shot = "17-warn",
@@ -742,7 +742,7 @@ namespace Calritia.Game
                 "14-lift-carry");
 
             // onto the dock: the tram and its carriage go back to the reserve, its riders back to the map
-            AddLift("dock", () => second.Trams.Find(t => t.Carriages == 1), () => (Vector2)cam.ScreenToWorldPoint((Vector3)hud.DockCentre), true,
+            AddLift("dock", () => second.Trams.Find(t => t.Carriages == 1), () => cam.ScreenToWorldPoint(hud.DockCentre), true,
                 t => { t.Riders.Add(new Passenger { Dest = t.Line.Stops[0].Kind });
                        t.Riders.Add(new Passenger { Dest = t.Line.Stops[0].Kind });
                        Snap(second, null); },
@@ -858,7 +858,7 @@ namespace Calritia.Game
             if (sim.Time > 520f && !shotsTaken.Contains("05-late-names")) NameCheck("05-late-names");
             if (sim.Time > 520f) Shot("05-late");
             foreach (var s in sim.Stations)
-                if (s.Over && MapView.Crowding(s) >= 0.85f && alarmSince > 0.1f) Shot("05b-warning");
+                if (s.Over && MapView.Crowding(s) >= MapView.UrgentFrom && alarmSince > 0.1f) Shot("05b-warning");
             if (sim.GameOver) {
                 if (overSince < 0) overSince = Time.unscaledTime;
                 if (Time.unscaledTime - overSince > 2.2f) Shot("06-over");
@@ -957,7 +957,7 @@ namespace Calritia.Game
             music = new Music(gameObject);
             long musicMs = watch.ElapsedMilliseconds;
             ApplyVolume();
-            scores = new Scores(this, scoresArg ?? (Remember ? "https://scores.example" : null));
+            scores = new Scores(this, scoresArg ?? (Remember ? Scores.Home : null));
             BuildHud();
             BuildShell();
             NewGame(seed, true);
@@ -1065,7 +1065,6 @@ namespace Calritia.Game
             FitWindow();
         }
 
-        // a window four fifths of the display high, at 16:10, narrowed if the display is
         static void FitWindow()
         {
             // 80 % of the display high at 16:10; if that is wider than 92 % of the display, width
@@ -1303,7 +1302,7 @@ namespace Calritia.Game
                 bool home = false;
                 if (!overUi) target = LiftTarget(lifted, pointer, out home);
                 // A line holds at most four trams; the dock always takes a tram back.
-                fits = overDock || (target != null && target.Trams.Count < 4);
+                fits = overDock || (target != null && target.Trams.Count < GameSim.MaxTramsPerLine);
                 // Dropping on open water, neither on another line nor back home, also sends the
                 // tram to the reserve.
                 toDepot = overDock || (!overUi && target == null && !home);
@@ -1314,8 +1313,8 @@ namespace Calritia.Game
                 } else {
                     target = LineAt(pointer);
                     // A carriage needs some tram on the line with fewer than three carriages.
-                    fits = target != null && (tool == 1 ? sim.TramsFree > 0 && target.Trams.Count < 4
-                                                        : sim.CarriagesFree > 0 && target.Trams.Exists(t => t.Carriages < 3));
+                    fits = target != null && (tool == 1 ? sim.TramsFree > 0 && target.Trams.Count < GameSim.MaxTramsPerLine
+                                                        : sim.CarriagesFree > 0 && target.Trams.Exists(t => t.Carriages < GameSim.MaxCarriages));
                 }
             }
 
@@ -1364,16 +1363,16 @@ namespace Calritia.Game
             // Below 0.6 crowding the alarm falls silent, but the timer is only forgotten after a
             // full slowest beat, so a stop that dips and returns within 1.2 s does not tick again
             // early.
-            if (worst < 0.6f) {
+            if (worst < MapView.WarnFrom) {
                 if (alarmSince > SlowestBeat) alarmSince = -1f;
                 return;
             }
-            bool urgent = worst >= 0.85f;
+            bool urgent = worst >= MapView.UrgentFrom;
             // Warning ticks every 1.2 s at 0.6 crowding down to 0.7 s at 0.85; urgent ticks go
             // from 0.6 s at 0.85 to 0.36 s when full. At 0.725 the warning period is midway, 0.95
             // s.
-            float period = urgent ? Mathf.Lerp(0.6f, 0.36f, Mathf.InverseLerp(0.85f, 1f, worst))
-                                  : Mathf.Lerp(SlowestBeat, 0.7f, Mathf.InverseLerp(0.6f, 0.85f, worst));
+            float period = urgent ? Mathf.Lerp(0.6f, 0.36f, Mathf.InverseLerp(MapView.UrgentFrom, 1f, worst))
+                                  : Mathf.Lerp(SlowestBeat, 0.7f, Mathf.InverseLerp(MapView.WarnFrom, MapView.UrgentFrom, worst));
             // A negative alarmSince means no beat yet, so the first tick sounds at once.
             if (alarmSince >= 0 && alarmSince < period) return;
             alarmSince = 0;
@@ -1383,7 +1382,7 @@ namespace Calritia.Game
             // Every stop past 0.6 beats together with the tick, urgent ones from 0.85 on.
             foreach (var s in sim.Stations) {
                 float crowding = MapView.Crowding(s);
-                if (s.Over && crowding >= 0.6f) view.Beat(s, crowding >= 0.85f);
+                if (s.Over && crowding >= MapView.WarnFrom) view.Beat(s, crowding >= MapView.UrgentFrom);
             }
         }
 
@@ -1571,7 +1570,7 @@ namespace Calritia.Game
         {
             // A full target is refused before the tram is taken off, so it is never lost on the
             // way.
-            if (target != null && target.Trams.Count >= 4) { Toast(L.LineFull); return; }
+            if (target != null && target.Trams.Count >= GameSim.MaxTramsPerLine) { Toast(L.LineFull); return; }
             int carriages = tram.Carriages;
             // With no target the tram goes to the reserve; carriages that cannot all be carried
             // over stay free in the reserve.
@@ -1605,11 +1604,11 @@ namespace Calritia.Game
                         });
             } else if (view.HitSegment(sim, pointer, out Line line, out int _, 0.3f)) {
                 selected = line;
-                bool roomForCarriage = line.Trams.Exists(t => t.Carriages < 3);
+                bool roomForCarriage = line.Trams.Exists(t => t.Carriages < GameSim.MaxCarriages);
                 items.Add(new MenuItem {
                     Label = L.MenuAddTram + "  ·  " + sim.TramsFree,
                     Dot = Pal.Lines[line.Id],
-                    Enabled = sim.TramsFree > 0 && line.Trams.Count < 4,
+                    Enabled = sim.TramsFree > 0 && line.Trams.Count < GameSim.MaxTramsPerLine,
                     Act = () => sim.AddTram(line),
                 });
                 items.Add(new MenuItem {

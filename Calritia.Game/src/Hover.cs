@@ -35,7 +35,7 @@ namespace Calritia.Game
 
         void Update()
         {
-            var now = Motion.Step(progress, over, 0.18f, Mathf.Min(Time.unscaledDeltaTime, 0.05f));
+            var now = Motion.Step(progress, over, Motion.Tap, Mathf.Min(Time.unscaledDeltaTime, 0.05f));
             // At rest the label is not written, so other code may move it without being
             // overwritten each frame.
             if (now == progress)

@@ -77,8 +77,8 @@ namespace Calritia.Game
             // dt / 1.5 makes a full cross-fade between the title and play beds take 1.5 seconds in
             // either direction.
             titleMix = Mathf.MoveTowards(titleMix, title ? 1f : 0f, dt / 1.5f);
-            // When a round is not running, everything sinks to 45% over 0.6 seconds and comes back
-            // at the same pace.
+            // When a round is not running, everything sinks to 45% at a pace of a full fade per 0.6
+            // seconds and comes back at the same pace.
             awake = Mathf.MoveTowards(awake, title || running ? 1f : 0.45f, dt / 0.6f);
             bool beds = titleBed.clip != null || playBed.clip != null;
             titleBed.volume = volume * 0.5f * titleMix * awake;
@@ -130,7 +130,7 @@ namespace Calritia.Game
             for (int i = 0; i < n; i++)
             {
                 float t = (float)i / Rate;
-                float w = 6.2831855f * frequency * t;
+                float w = 2 * Mathf.PI * frequency * t;
                 float tone = Mathf.Sin(w)
                     + 0.22f * Mathf.Sin(2f * w) * Mathf.Exp(-3f * t)
                     + 0.08f * Mathf.Sin(3f * w) * Mathf.Exp(-6f * t);
@@ -164,7 +164,7 @@ namespace Calritia.Game
                 for (int s = 0; s < n; s++)
                 {
                     float t = (float)s / Rate;
-                    data[s] += amps[i] * 0.5f * (Mathf.Sin(6.2831855f * f1 * t) + Mathf.Sin(6.2831855f * f2 * t));
+                    data[s] += amps[i] * 0.5f * (Mathf.Sin(2 * Mathf.PI * f1 * t) + Mathf.Sin(2 * Mathf.PI * f2 * t));
                 }
             }
             // The four voices' amplitudes add up to 1.11, and scaling by 0.45 brings the peak to

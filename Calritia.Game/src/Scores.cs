@@ -75,8 +75,8 @@ namespace Calritia.Game
             if (!On || mode == Mode.Calm) return null;
             string key = Key(city, mode);
             boards.TryGetValue(key, out Board board);
-            // One fetch at a time per round — and the freshness after it, so
-            // a screen that asks on every sweep does not ask on every sweep.
+            // One fetch at a time per board, and none while the last one is fresh, so a screen that
+            // asks on every sweep does not reach the server on every sweep.
             if ((!boardAt.TryGetValue(key, out float at) || Time.unscaledTime - at > BoardLife) && reading.Add(key))
                 host.StartCoroutine(Read(city, mode, key));
             return board;

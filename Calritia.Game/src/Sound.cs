@@ -5,7 +5,7 @@ using Calritia.Sim;
 namespace Calritia.Game
 {
     /// <summary>
-    /// Procedural sound: tiny plucked instruments synthesized as PCM on demand. No sample assets.
+    /// Procedural sound: tiny plucked instruments synthesized as PCM once, at start. No sample assets.
     /// </summary>
     public sealed class Sound
     {
@@ -15,7 +15,7 @@ namespace Calritia.Game
         /// </summary>
         private const int Rate = 44100;
 
-        // up the tuned bank
+        // D minor pentatonic, from D4 up to D5
         private static readonly float[] Scale = { 293.66f, 349.23f, 392.00f, 440.00f, 523.25f, 587.33f };
 
         private readonly AudioSource source;
@@ -42,7 +42,7 @@ namespace Calritia.Game
         }
 
         /// <summary>a string: a bright strike that rings down, optionally followed after a delay by a second note</summary>
-        private static AudioClip Pluck(string name, float frequency, float seconds, float decay, float second = 0, float delay = 0)
+        private static AudioClip Pluck(string name, float frequency, float seconds, float decay, float secondFrequency = 0, float delay = 0)
         {
             // The length is truncated to whole samples, for example 44100 * 0.9 = 39690 samples
             // for a note.
@@ -51,7 +51,7 @@ namespace Calritia.Game
             // The second strike starts delay seconds in and is added over the tail of the first.
             // For the alarm that is 0.075 * 44100 = 3307 samples in, and it decays at the same
             // rate.
-            if (second > 0) Ring(data, (int)(Rate * delay), second, decay);
+            if (secondFrequency > 0) Ring(data, (int)(Rate * delay), secondFrequency, decay);
             var clip = AudioClip.Create(name, data.Length, 1, Rate, false);
             clip.SetData(data, 0);
             return clip;
